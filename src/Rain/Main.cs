@@ -125,21 +125,21 @@ namespace Rain
 		{
 			System.Drawing.Rectangle desktopRect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
 
-			// Move the window to the top right corner
+			// Move the window to the top right corner, where CenterScreen would move it back
+			this.StartPosition = FormStartPosition.Manual;
 			this.Left  = (int) (desktopRect.Width  - this.Width);
 			this.Top   = 0;
 
 			this.DoubleBuffered = true;
 
-			// Allow the timer threads to touch the form
 			CheckForIllegalCrossThreadCalls = false;
 
 			// Construct the form
-			BITMAP_WIDTH = pbImage.Width;
-			BITMAP_HEIGHT =  pbImage.Height;
+			BITMAP_WIDTH = pbImage.Image.Width;
+			BITMAP_HEIGHT =  pbImage.Image.Height;
 
-			// The window is sized to the picture, since PictureBox AutoSize has already sized it
-			// to the image.
+			// The window is sized to the picture itself, since font scaling may have resized the
+			// AutoSize PictureBox.
 			this.Width  = BITMAP_WIDTH;
 			this.Height = BITMAP_HEIGHT;
 
@@ -172,11 +172,13 @@ namespace Rain
 			// Create the animation timer
 			pAnimationTimer = new System.Timers.Timer(ANIMATION_INTERVAL);
 			pAnimationTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.AnimationTimer_Elapsed);
+			pAnimationTimer.SynchronizingObject = this;
 			pAnimationTimer.Enabled = true;
 
 			// Create the timer for the rain drops
 			pRainDropsTimer = new System.Timers.Timer(100);
 			pRainDropsTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.RainDrops_Elapsed);
+			pRainDropsTimer.SynchronizingObject = this;
 			pRainDropsTimer.Enabled = true;
 
 			pAnimationTimer.Start();
