@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -39,6 +41,23 @@ public class WaterTests
 
         for (int i = 0; i < 400; i++) Call("PaintWater");
         Assert.True(RippledPixels() < rippled / 4);
+        form.Close();
+    }
+
+    [Fact]
+    public void FramesWaitWhilePaintingHoldsThePictureAndThenGoOn()
+    {
+        form.Show();
+        var image = (Bitmap)typeof(Rain.Main).GetField("pOriginalImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        var bits = image.LockBits(new Rectangle(Point.Empty, image.Size), ImageLockMode.ReadOnly, image.PixelFormat);
+        Thread.Sleep(300);
+        image.UnlockBits(bits);
+
+        Call("DrawRainDrop", 200, 100, 8, 300);
+        int rippled = RippledPixels();
+        for (var until = DateTime.Now.AddSeconds(1); DateTime.Now < until; Thread.Sleep(5))
+            Application.DoEvents();
+        Assert.NotEqual(rippled, RippledPixels());
         form.Close();
     }
 
