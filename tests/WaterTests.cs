@@ -16,10 +16,13 @@ public class WaterTests
     static T Field<T>(string name) =>
         (T)typeof(Rain.Main).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
+    // The rippled copy that frames write and the form draws.
+    Bitmap Picture => (Bitmap)typeof(Rain.Main).GetField("pOriginalImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+
     // Counts the pixels of the rippled copy that a frame wrote.
     int RippledPixels()
     {
-        var image = (Bitmap)typeof(Rain.Main).GetField("pOriginalImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        var image = Picture;
         int count = 0;
         for (int x = 0; x < image.Width; x++)
             for (int y = 0; y < image.Height; y++)
@@ -48,7 +51,7 @@ public class WaterTests
     public void FramesWaitWhilePaintingHoldsThePictureAndThenGoOn()
     {
         form.Show();
-        var image = (Bitmap)typeof(Rain.Main).GetField("pOriginalImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        var image = Picture;
         var bits = image.LockBits(new Rectangle(Point.Empty, image.Size), ImageLockMode.ReadOnly, image.PixelFormat);
         Thread.Sleep(300);
         image.UnlockBits(bits);
