@@ -6,7 +6,7 @@ using static GraphABC.GraphABC;
 
 public class RainTests
 {
-    public RainTests() => Program.d();
+    public RainTests() => Program.init_modules();
 
     [Fact]
     public void DropsFallByTheirWidthAndDriftWithTheWind()

@@ -6,13 +6,13 @@ namespace rain
     public class TDrop
     {
         public int x1, x2, y1, len, wid, hv, vv;
-        public TDrop(int xx1, int yy1, int length, int z)
+        public TDrop(int xx1, int yy1, int length, int width)
         {
             x1 = xx1;
             y1 = yy1;
             len = length;
-            wid = z;
-            vv = z;
+            wid = width;
+            vv = width;
             // The bottom end is offset by wind_degree (-5), so every streak leans left by 5 pixels
             // over its length.
             x2 = x1 + Program.wind_degree;
@@ -54,7 +54,7 @@ namespace rain
         public const int wind_degree = -5;
         public const int wind_speed = -1;
         public static TDrop[] arr_rain;
-        public static bool b;
+        public static bool modules_ready;
         public static void esc(int key)
         {
             if (key == 27)
@@ -62,7 +62,7 @@ namespace rain
                 Halt();
             }
         }
-        public static void c()
+        public static void draw_rain()
         {
             Window().Maximize();
             MainForm().FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
@@ -95,12 +95,12 @@ namespace rain
                 OnKeyUp = esc;
             }
         }
-        public static void d()
+        public static void init_modules()
         {
-            // The flag makes module setup run once even if d is called again.
-            if (!b)
+            // The flag makes module setup run once even if init_modules is called again.
+            if (!modules_ready)
             {
-                b = true;
+                modules_ready = true;
                 PABCSystem.PABCSystem.__CONFIG__.Add("locale", "ru");
                 PABCSystem.PABCSystem.__CONFIG__.Add("full_locale", "ru-RU");
                 __RedirectIOMode.__RedirectIOMode.__InitModule__();
@@ -113,9 +113,9 @@ namespace rain
         }
         public static void Main()
         {
-            d();
+            init_modules();
             e();
-            c();
+            draw_rain();
             PABCSystem.PABCSystem.__FinalizeModule__();
         }
     }
