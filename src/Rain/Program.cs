@@ -27,8 +27,8 @@ namespace rain
         {
             // y1 advances by vv, which equals the stroke width (1..3), so thicker drops fall
             // faster and look nearer.
-            y1 = (y1 += vv);
-            x1 = (x1 += Program.wind_speed);
+            y1 += vv;
+            x1 += Program.wind_speed;
             x2 = x1 + Program.wind_degree;
             // Resetting to a negative y up to -500 staggers re-entry so drops do not reappear in
             // one row.
@@ -69,13 +69,8 @@ namespace rain
             // Drawing is locked so each frame appears only on Redraw, avoiding flicker while 650
             // drops are cleared and redrawn.
             LockDrawing();
-            int len_rain = 0;
-            if (arr_rain != null)
-            {
-                len_rain = arr_rain.Length;
-            }
             System.Array.Resize(ref arr_rain, rain_drops);
-            for (int i = 0, loopTo = arr_rain.Length - 1; i <= loopTo; i += 1)
+            for (int i = 0; i < arr_rain.Length; i++)
             {
                 // Start heights lie in -649..0, so the rain enters gradually; lengths are 10..24
                 // and widths 1..3.
@@ -85,7 +80,7 @@ namespace rain
             {
                 // draw logic
                 ClearWindow(RGB(231, 212, 255));
-                for (int i = 0, loopTo1 = arr_rain.Length - 1; i <= loopTo1; i += 1)
+                for (int i = 0; i < arr_rain.Length; i++)
                 {
                     arr_rain[i].render();
                     arr_rain[i].move();
