@@ -127,7 +127,7 @@ namespace Rain
 
 			// Move the window to the top right corner, where CenterScreen would move it back
 			this.StartPosition = FormStartPosition.Manual;
-			this.Left  = (int) (desktopRect.Width  - this.Width);
+			this.Left  = desktopRect.Width  - this.Width;
 			this.Top   = 0;
 
 			this.DoubleBuffered = true;
@@ -220,7 +220,7 @@ namespace Rain
 
 			// Scaling by pi/radius makes the cosine run from height at the centre to -height at
 			// the rim.
-			float pi_radius = (float)(3.1415927410125732/( (float)radius));
+			float pi_radius = (float)Math.PI / radius;
 
 			// Apply a radial function around the point.
 			for (xx = -radius; xx <= radius; xx++)
@@ -237,7 +237,7 @@ namespace Rain
 						distance = (int) Math.Sqrt(xx*xx + yy*yy);
 
 						if ( distance <= radius )
-							pWaveHeight[xBuff, yBuff, CurrentHeightBuffer] = (int)(height * Math.Cos((double)(float)distance * pi_radius));
+							pWaveHeight[xBuff, yBuff, CurrentHeightBuffer] = (int)(height * Math.Cos((double)distance * pi_radius));
 					}
 				}
 			}
@@ -251,8 +251,8 @@ namespace Rain
 			// Example: a 480 + 213 size gives 3, so each tick strikes 0 to 2 drops and the next
 			// tick comes in 1 to 45 ms. A size below 200 gives 0, so no drops fall and the
 			// interval becomes 1 ms.
-			int DopsNumber = (int) (0.005 * (BITMAP_WIDTH+BITMAP_HEIGHT));
-			int r = pRandom.Next(DopsNumber);
+			int DropsNumber = (int) (0.005 * (BITMAP_WIDTH+BITMAP_HEIGHT));
+			int r = pRandom.Next(DropsNumber);
 
 			for ( i = 0; i < r; ++i )
 			{
@@ -261,7 +261,7 @@ namespace Rain
 				DrawRainDrop(drops[z].x, drops[z].y, drops[z].radius, drops[z].height);
 			}
 
-			pRainDropsTimer.Interval = pRandom.Next(DopsNumber * 15) + 1;
+			pRainDropsTimer.Interval = pRandom.Next(DropsNumber * 15) + 1;
 			pRainDropsTimer.Start();
 		}
 
